@@ -1,0 +1,14 @@
+using DataONTAP.Proxy;
+using GaldaLor.Ontapi;
+using GaldaLor.Ontapi.Filer.C;
+using GaldaLor.RecoveryManager.Log;
+
+namespace GaldaLor.RecoveryManager.DataONTAP {
+    /// <summary>
+    /// Volume details for a 7mode controller.
+    /// </summary>
+    public class Volume7Mode: IVolume {
+        public string Name { get; set; }
+        public string VfilerOrVserver { get; set; }
+    }
+}
