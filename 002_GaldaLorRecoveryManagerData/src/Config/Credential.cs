@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 
 using GaldaLor.RecoveryManager.Data.Config.Converters;
 using GaldaLor.RecoveryManager.Data.Config.Validators;
+using GaldaLor.RecoveryManager.Infrastructure;
 
 namespace GaldaLor.RecoveryManager.Data.Config {
     /// <summary>

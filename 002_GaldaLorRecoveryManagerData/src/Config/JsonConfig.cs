@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 
+using GaldaLor.RecoveryManager.Infrastructure;
 using GaldaLor.RecoveryManager.Log;
 
 using Newtonsoft.Json;
