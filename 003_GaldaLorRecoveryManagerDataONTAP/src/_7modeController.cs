@@ -303,7 +303,7 @@ namespace GaldaLor.RecoveryManager.DataONTAP
                 return new RecoveryResult(false, new RecoveryError(result, ex));
             }
             // The volume is checked on the other controller, where the mirror or vault copy lives.
-            if (!ontapController.IsVolumeOnline(snapConfig))
+            if (!ontapController.IsVolumeOnline(new VolumeConfig { Volume = snapConfig.Volume.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)[1] }))
             {
                 var result = string.Format("{0} Destination Volume {1} is offline", snapConfig.Type, snapConfig.Volume);
                 this.Log().Warn(result);

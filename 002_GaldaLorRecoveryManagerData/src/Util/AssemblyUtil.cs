@@ -6,13 +6,12 @@ namespace GaldaLor.RecoveryManager.Util
     public static class AssemblyUtil
     {
         /// <summary>
-        /// Reads an attribute of the program's entry assembly (of this library when there is
-        /// none), or null when the attribute is absent.
+        /// Reads an attribute of the product's assemblies (they share product name and versions),
+        /// or null when the attribute is absent.
         /// </summary>
         public static string GetAssemblyAttribute<T>(Func<T, string> value) where T : Attribute
         {
-            var assembly = Assembly.GetEntryAssembly() ?? typeof(AssemblyUtil).Assembly;
-            var attribute = (T) Attribute.GetCustomAttribute(assembly, typeof(T));
+            var attribute = (T) Attribute.GetCustomAttribute(typeof(AssemblyUtil).Assembly, typeof(T));
             return attribute == null ? null : value(attribute);
         }
     }

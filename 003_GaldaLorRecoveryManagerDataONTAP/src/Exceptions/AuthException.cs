@@ -1,4 +1,3 @@
-using GaldaLor.RecoveryManager.Exceptions;
 using System;
 
 namespace GaldaLor.RecoveryManager.DataONTAP.Exceptions
