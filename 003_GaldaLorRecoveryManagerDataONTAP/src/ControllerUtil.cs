@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management.Automation;
@@ -11,9 +12,9 @@ namespace GaldaLor.RecoveryManager.DataONTAP {
     public static class ControllerUtil {
         /// <summary>
         /// Keyed by the connection's string form, so two connections with the same string share one
-        /// cached controller. Plain Dictionary with no locking.
+        /// cached controller; safe for the service's parallel workers.
         /// </summary>
-        private static readonly Dictionary<string, IController> _controllers = new Dictionary<string, IController>();
+        private static readonly ConcurrentDictionary<string, IController> _controllers = new ConcurrentDictionary<string, IController>();
 
         /// <summary>
         /// If we already have a connected controller for this connection string,
