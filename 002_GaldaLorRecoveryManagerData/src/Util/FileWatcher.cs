@@ -4,8 +4,8 @@ using System.IO;
 namespace GaldaLor.RecoveryManager.Util
 {
     /// <summary>
-    /// Watches one file and raises FileChanged when it is created, changed or replaced. The
-    /// folder is created on Start when it does not exist yet.
+    /// Watches one file and raises FileChanged when it is created, changed or replaced, while
+    /// EnableRaisingEvents is on.
     /// </summary>
     public class FileWatcher
     {
@@ -28,26 +28,37 @@ namespace GaldaLor.RecoveryManager.Util
             EnableRaisingEvents = enableRaisingEvents;
         }
 
-        public bool EnableRaisingEvents { get; set; }
+        /// <summary>
+        /// Turns watching on and off; turning it on creates the folder when it is missing.
+        /// </summary>
+        public bool EnableRaisingEvents
+        {
+            get { return _watcher.EnableRaisingEvents; }
+            set
+            {
+                if (value && !_watcher.EnableRaisingEvents)
+                {
+                    Directory.CreateDirectory(_directory);
+                    _watcher.Path = _directory;
+                }
+                _watcher.EnableRaisingEvents = value;
+            }
+        }
 
         public void Start()
         {
-            Directory.CreateDirectory(_directory);
-            _watcher.Path = _directory;
-            _watcher.EnableRaisingEvents = true;
             EnableRaisingEvents = true;
         }
 
         public void Stop()
         {
             EnableRaisingEvents = false;
-            _watcher.EnableRaisingEvents = false;
         }
 
         private void OnChanged(object sender, FileSystemEventArgs e)
         {
             var handler = FileChanged;
-            if (EnableRaisingEvents && handler != null)
+            if (handler != null)
             {
                 handler(this, EventArgs.Empty);
             }
