@@ -25,6 +25,7 @@ namespace GaldaLor.RecoveryManager.Config.View.Volume
 			Config.VolumeConfig.Volume = volume.Volume;
 			Config.VolumeConfig.VfilerOrVserver = volume.VfilerOrVserver;
 			Config.VolumeConfig.Connection.Hostname = volume.Connection.Hostname;
+			Config.VolumeConfig.Connection.VfilerOrVserver = volume.Connection.VfilerOrVserver;
 			Config.VolumeConfig.Connection.Username = volume.Connection.Username;
 			Config.VolumeConfig.Connection.Password = volume.Connection.Password;
 			Config.VolumeConfig.NdmpCredential.Hostname = volume.NdmpCredential.Hostname;

@@ -1,0 +1,7 @@
+namespace GaldaLor.RecoveryManager.Config.View
+{
+    public interface IHideView
+    {
+        void HideView();
+    }
+}
