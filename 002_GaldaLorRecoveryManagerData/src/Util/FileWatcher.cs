@@ -29,21 +29,24 @@ namespace GaldaLor.RecoveryManager.Util
         }
 
         /// <summary>
-        /// Turns watching on and off; turning it on creates the folder when it is missing.
+        /// Gates the event; turning it on also starts watching, creating the folder when it is
+        /// missing.
         /// </summary>
         public bool EnableRaisingEvents
         {
-            get { return _watcher.EnableRaisingEvents; }
+            get { return _enableRaisingEvents; }
             set
             {
                 if (value && !_watcher.EnableRaisingEvents)
                 {
                     Directory.CreateDirectory(_directory);
                     _watcher.Path = _directory;
+                    _watcher.EnableRaisingEvents = true;
                 }
-                _watcher.EnableRaisingEvents = value;
+                _enableRaisingEvents = value;
             }
         }
+        private bool _enableRaisingEvents;
 
         public void Start()
         {
@@ -52,13 +55,14 @@ namespace GaldaLor.RecoveryManager.Util
 
         public void Stop()
         {
-            EnableRaisingEvents = false;
+            _enableRaisingEvents = false;
+            _watcher.EnableRaisingEvents = false;
         }
 
         private void OnChanged(object sender, FileSystemEventArgs e)
         {
             var handler = FileChanged;
-            if (handler != null)
+            if (_enableRaisingEvents && handler != null)
             {
                 handler(this, EventArgs.Empty);
             }
