@@ -28,7 +28,7 @@ namespace GaldaLor.RecoveryManager.Config.Tests
     {
         private const string Filer = @"{'mode':'7mode','login':{'username':'root','password':'pw'},
  'ndmpLogins':[{'username':'root','password':'np'}],'version':'8.1 7-Mode','ontapiVersion':'1.17',
- 'system':{'name':'filer2','model':'FAS','serialNumber':'S2','systemId':'ID2','boardType':'B2','machineType':'M2'},
+ 'system':{'name':'filer2','model':'Model 2','serialNumber':'S2','systemId':'ID2','boardType':'B2','machineType':'M2'},
  'volumes':[{'name':'vol1'}]}";
 
         private readonly string _root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -183,6 +183,11 @@ namespace GaldaLor.RecoveryManager.Config.Tests
                 wizard.P.Next();
                 Assert.Equal(0, tabs.SelectedIndex);
                 Find<TextBox>(wizard, "WorkerThreadCount").Text = "4";
+                Find<TextBox>(wizard, "ServicePollTime").Text = "99999999999";
+                wizard.P.Next();
+                Assert.Equal(0, tabs.SelectedIndex);
+                Assert.Equal(ServiceConfiguration.DEFAULT_SERVICE_POLL_TIME, wizard.Config.ServicePollTime);
+                Find<TextBox>(wizard, "ServicePollTime").Text = "2";
                 wizard.P.Next();
                 Find<TextBox>(wizard, "NdmpTimeout").Text = "0";
                 wizard.P.Next();

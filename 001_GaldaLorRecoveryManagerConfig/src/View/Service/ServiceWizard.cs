@@ -63,12 +63,29 @@ namespace GaldaLor.RecoveryManager.Config.View.Service {
             var sync = ControlPropertySync.Sync(textBox, t => t.Text, config, property);
             sync.ControlSetter = () => textBox.Text = property.Compile()(config).TotalMinutes.ToString();
             sync.INotifyPropertySetter = () => {
-                double minutes;
-                if (Double.TryParse(textBox.Text, out minutes)) {
-                    set(TimeSpan.FromMinutes(minutes));
+                TimeSpan span;
+                if (TryParseMinutes(textBox.Text, out span)) {
+                    set(span);
                 }
             };
             return sync;
+        }
+
+        /// <summary>
+        /// A number of minutes that a TimeSpan can hold.
+        /// </summary>
+        private static bool TryParseMinutes(string text, out TimeSpan span) {
+            double minutes;
+            span = TimeSpan.Zero;
+            if (!Double.TryParse(text, out minutes) || Double.IsNaN(minutes)) {
+                return false;
+            }
+            try {
+                span = TimeSpan.FromMinutes(minutes);
+                return true;
+            } catch (OverflowException) {
+                return false;
+            }
         }
 
         private static ControlPropertySync BindNumber(TextBox textBox, ServiceConfiguration config, System.Linq.Expressions.Expression<Func<ServiceConfiguration, int>> property, Action<int> set) {
@@ -93,10 +110,10 @@ namespace GaldaLor.RecoveryManager.Config.View.Service {
             string error = null;
 
             int whole;
-            double number;
+            TimeSpan span;
             bool isNumber = textBox == workerThreadTextBox || textBox == ndmpRetryTextBox
                 ? Int32.TryParse(textBox.Text, out whole)
-                : Double.TryParse(textBox.Text, out number);
+                : TryParseMinutes(textBox.Text, out span);
             if (textBox != storageCenterUrlTextBox && !isNumber) {
                 error = String.Format("{0} must be a number", property);
             } else {
