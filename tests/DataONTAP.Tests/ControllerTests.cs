@@ -26,7 +26,7 @@ namespace GaldaLor.RecoveryManager.DataONTAP.Tests
 
         private const string CmodeJson = @"{'mode':'cmode','login':{'username':'admin','password':'pw'},
  'ndmpLogins':[{'username':'ndmp','password':'np'}],'version':'8.3','ontapiVersion':'1.30',
- 'system':{'name':'c1','model':'SIM','serialNumber':'S1','systemId':'ID1','boardType':'B','machineType':'M'},
+ 'system':{'name':'c1','model':'Model 1','serialNumber':'S1','systemId':'ID1','boardType':'B','machineType':'M'},
  'vservers':[{'name':'svm1','ndmpPreferredInterfaceRole':'intercluster,data'}],
  'nodes':[{'name':'node-01','ndmpUserId':'ndmp'},{'name':'node-02','ndmpUserId':'ndmp2'}],
  'aggregates':[{'name':'aggr1','node':'node-01'},{'name':'aggr2','node':'node-02'}],
@@ -43,7 +43,7 @@ namespace GaldaLor.RecoveryManager.DataONTAP.Tests
 
         private const string SevenJson = @"{'mode':'7mode','login':{'username':'root','password':'pw'},
  'ndmpLogins':[{'username':'root','password':'np'}],'version':'8.1 7-Mode','ontapiVersion':'1.17',
- 'system':{'name':'filer2','model':'FAS','serialNumber':'S2','systemId':'ID2','boardType':'B2','machineType':'M2'},
+ 'system':{'name':'filer2','model':'Model 2','serialNumber':'S2','systemId':'ID2','boardType':'B2','machineType':'M2'},
  'roles':[{'name':'admin','capabilities':['*']},{'name':'bk','capabilities':['login-ndmp']},{'name':'ro','capabilities':['api-*']}],
  'groups':[{'name':'Admins','roles':['admin']},{'name':'Backup','roles':['bk','ro']},{'name':'Readers','roles':['ro']}],
  'users':[{'name':'zed','groups':['Backup']},{'name':'amy','groups':['Admins']},{'name':'bob','groups':['Readers']}],
@@ -132,10 +132,10 @@ namespace GaldaLor.RecoveryManager.DataONTAP.Tests
             var cmode = Get(C);
             Assert.IsType<CmodeController>(cmode);
             Assert.Same(cmode, Get(C));
-            Assert.Equal("127.0.0.1|Responder|node-01|SIM|S1|ID1|M|B|8.3", Info(cmode.ControllerInfo));
+            Assert.Equal("127.0.0.1|Responder|node-01|Model 1|S1|ID1|M|B|8.3", Info(cmode.ControllerInfo));
             var seven = Get(Seven);
             Assert.IsType<_7modeController>(seven);
-            Assert.Equal("127.0.0.2|Filer|filer2|FAS|S2|ID2|M2|B2|8.1 7-Mode", Info(seven.ControllerInfo));
+            Assert.Equal("127.0.0.2|Filer|filer2|Model 2|S2|ID2|M2|B2|8.1 7-Mode", Info(seven.ControllerInfo));
         }
 
         private static string Info(ControllerInfo i)
