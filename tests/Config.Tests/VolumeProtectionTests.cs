@@ -19,8 +19,8 @@ namespace GaldaLor.RecoveryManager.Config.Tests
     public class VolumeProtectionTests : IDisposable
     {
         private const string Cluster = @"{'mode':'cmode','login':{'username':'admin','password':'pw'},
- 'ndmpLogins':[{'username':'ndmpuser','password':'np'}],'version':'NetApp Release 8.3','ontapiVersion':'1.30',
- 'system':{'name':'cluster1','model':'SIM','serialNumber':'S1','systemId':'ID1','boardType':'B1','machineType':'M1'},
+ 'ndmpLogins':[{'username':'ndmpuser','password':'np'}],'version':'Release 8.3','ontapiVersion':'1.30',
+ 'system':{'name':'cluster1','model':'Model 1','serialNumber':'S1','systemId':'ID1','boardType':'B1','machineType':'M1'},
  'vservers':[{'name':'svm1','ndmpPreferredInterfaceRole':'data'}],'nodes':[{'name':'n1','ndmpUserId':'ndmpuser'}],
  'aggregates':[{'name':'aggr1','node':'n1'}],'ndmpNodeScopeMode':true,
  'interfaces':[{'address':'ADDRESS','vserver':'cluster1','node':'n1','role':'node_mgmt','status':'up'}],
@@ -183,6 +183,8 @@ namespace GaldaLor.RecoveryManager.Config.Tests
         [Fact]
         public void VolumeWizardStopsOnFailedLoginsAndCancelKeepsSettings()
         {
+            _config.VolumeConfig.Connection.Hostname = "127.0.0.3";
+            _config.Save();
             using (var wizard = new TestVolumeWizard(_config.VolumeConfig))
             {
                 wizard.Show();
@@ -208,7 +210,7 @@ namespace GaldaLor.RecoveryManager.Config.Tests
 
             var view = new TestVolumeView { Config = _config, Wizard = volumeConfig => null };
             view.P.Edit();
-            Assert.Equal("", new ServiceConfiguration(_config.Filename).VolumeConfig.Connection.Hostname);
+            Assert.Equal("127.0.0.3", new ServiceConfiguration(_config.Filename).VolumeConfig.Connection.Hostname);
         }
 
         [Fact]
