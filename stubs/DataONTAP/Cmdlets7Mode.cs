@@ -141,7 +141,11 @@ namespace DataONTAP.Proxy
         /// </summary>
         public Types.File.FileInfo Get(string path, NaController controller)
         {
-            return Cmdlet.Run(() => new Types.File.FileInfo { Name = Stat(controller.Filer.LocalPath(path, null)) });
+            return Cmdlet.Run(() =>
+            {
+                Stat(controller.Filer.LocalPath(path, null));
+                return new Types.File.FileInfo();
+            });
         }
 
         public void Rename(string from, string to, NaController controller)
@@ -149,13 +153,12 @@ namespace DataONTAP.Proxy
             Cmdlet.Run(() => Move(controller.Filer, from, to, null));
         }
 
-        internal static string Stat(string local)
+        internal static void Stat(string local)
         {
             if (!File.Exists(local) && !Directory.Exists(local))
             {
                 throw new NaErrnoException(string.Format("No such file or directory: {0}", local));
             }
-            return Path.GetFileName(local);
         }
 
         internal static void Move(Filer filer, string from, string to, string vserver)

@@ -302,7 +302,8 @@ namespace DataONTAP.Proxy
             return Cmdlet.Run(() =>
             {
                 NaController controller = Nc.One(controllers);
-                return new C.Types.File.FileInfo { Name = NaFile.Stat(controller.Filer.LocalPath(path, Nc.Vserver(controller, vserver))) };
+                NaFile.Stat(controller.Filer.LocalPath(path, Nc.Vserver(controller, vserver)));
+                return new C.Types.File.FileInfo();
             });
         }
 

@@ -55,7 +55,6 @@ namespace DataONTAP.Types.File
 {
     public class FileInfo
     {
-        public string Name { get; set; }
     }
 }
 
@@ -184,7 +183,6 @@ namespace DataONTAP.C.Types.File
 {
     public class FileInfo
     {
-        public string Name { get; set; }
     }
 }
 

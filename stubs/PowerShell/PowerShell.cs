@@ -1,8 +1,6 @@
 // Stand-in for the PowerShell host (System.Management.Automation): only the members that the
-// storage-controller library calls. A plain host: a runspace opens, commands are recorded, and
-// no script runs.
+// storage-controller library calls. A plain host: a runspace opens and no script or command runs.
 using System;
-using System.Collections.Generic;
 using System.Net;
 using System.Security;
 using System.Management.Automation.Runspaces;
@@ -47,11 +45,6 @@ namespace System.Management.Automation
     /// </summary>
     public class VerboseRecord
     {
-        public VerboseRecord(string message)
-        {
-            Message = message;
-        }
-
         public string Message { get; private set; }
     }
 
@@ -60,8 +53,6 @@ namespace System.Management.Automation
     /// </summary>
     public sealed class PowerShell
     {
-        private readonly List<KeyValuePair<string, object>> _commands = new List<KeyValuePair<string, object>>();
-
         private PowerShell()
         {
         }
@@ -75,47 +66,30 @@ namespace System.Management.Automation
 
         public PowerShell AddCommand(string cmdlet)
         {
-            _commands.Add(new KeyValuePair<string, object>(cmdlet, null));
             return this;
         }
 
         public PowerShell AddParameter(string parameterName, object value)
         {
-            _commands.Add(new KeyValuePair<string, object>(parameterName, value));
             return this;
         }
 
         public void Invoke()
         {
-            if (Runspace != null && Runspace.RunspaceStateInfo != RunspaceState.Opened)
-            {
-                throw new InvalidOperationException("The runspace is not open");
-            }
-            _commands.Clear();
         }
     }
 }
 
 namespace System.Management.Automation.Runspaces
 {
-    public enum RunspaceState
-    {
-        BeforeOpen,
-        Opened
-    }
-
     public sealed class Runspace
     {
         internal Runspace()
         {
-            RunspaceStateInfo = RunspaceState.BeforeOpen;
         }
-
-        public RunspaceState RunspaceStateInfo { get; private set; }
 
         public void Open()
         {
-            RunspaceStateInfo = RunspaceState.Opened;
         }
     }
 
@@ -128,23 +102,16 @@ namespace System.Management.Automation.Runspaces
     }
 
     /// <summary>
-    /// Runs script lines on a runspace; this host runs no script, it only requires an open runspace.
+    /// Runs script lines on a runspace; this host runs no script.
     /// </summary>
     public class RunspaceInvoke
     {
-        private readonly Runspace _runspace;
-
         public RunspaceInvoke(Runspace runspace)
         {
-            _runspace = runspace;
         }
 
         public void Invoke(string script)
         {
-            if (_runspace.RunspaceStateInfo != RunspaceState.Opened)
-            {
-                throw new InvalidOperationException("The runspace is not open");
-            }
         }
     }
 }
