@@ -187,6 +187,10 @@ namespace GaldaLor.RecoveryManager.Config.Tests
                 wizard.P.Next();
                 Assert.Equal(0, tabs.SelectedIndex);
                 Assert.Equal(ServiceConfiguration.DEFAULT_SERVICE_POLL_TIME, wizard.Config.ServicePollTime);
+                // Cancel stays reachable while a field is in error.
+                Find<TextBox>(wizard, "ServicePollTime").Select();
+                Find<Button>(wizard, "cancelButton").Select();
+                Assert.Equal("cancelButton", wizard.ActiveControl.Name);
                 Find<TextBox>(wizard, "ServicePollTime").Text = "2";
                 wizard.P.Next();
                 Find<TextBox>(wizard, "NdmpTimeout").Text = "0";

@@ -190,6 +190,10 @@ namespace GaldaLor.RecoveryManager.Config.Tests
                 wizard.Show();
                 wizard.P.Next();
                 Assert.Empty(wizard.Errors);
+                // Cancel stays reachable while a field is in error.
+                Find<TextBox>(wizard, "usernameTextBox").Select();
+                Find<Button>(wizard, "cancelButton").Select();
+                Assert.Equal("cancelButton", wizard.ActiveControl.Name);
                 Login(wizard, "127.0.0.9", "pw");
                 wizard.P.Next();
                 Login(wizard, "127.0.0.1", "wrong");

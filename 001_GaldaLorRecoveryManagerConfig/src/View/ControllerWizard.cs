@@ -276,6 +276,7 @@ namespace GaldaLor.RecoveryManager.Config.View
             // 
             // buttonPanel
             // 
+            buttonPanel.CausesValidation = false;
             buttonPanel.Controls.Add(cancelButton);
             buttonPanel.Controls.Add(nextButton);
             buttonPanel.Controls.Add(backButton);

@@ -246,6 +246,7 @@ namespace GaldaLor.RecoveryManager.Config.View.Service {
             // buttonPanel
             // 
             buttonPanel.AutoSize = true;
+            buttonPanel.CausesValidation = false;
             buttonPanel.Controls.Add(cancelButton);
             buttonPanel.Controls.Add(finishButton);
             buttonPanel.Controls.Add(nextButton);
