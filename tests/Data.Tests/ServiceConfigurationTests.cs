@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using GaldaLor.RecoveryManager.Data.Config;
 using GaldaLor.RecoveryManager.Data.Service;
 using GaldaLor.RecoveryManager.Util;
@@ -87,6 +90,20 @@ namespace GaldaLor.RecoveryManager.Data.Tests
             Assert.Equal("npw", mirror.NdmpCredential.Password);
             Assert.Equal(1, (int) JObject.Parse(File.ReadAllText(file))["ConfigVersion"]);
             Assert.Equal(config, new ServiceConfiguration(file));
+
+            // An engine that is null or has no ShouldCheck is skipped; the rest still upgrades.
+            old["SnapMirror"] = JValue.CreateNull();
+            ((JObject)old["SnapVault"]).Remove("ShouldCheck");
+            File.WriteAllText(file, old.ToString());
+            config = new ServiceConfiguration(file);
+            Assert.Equal(TimeSpan.FromMinutes(9), config.ServicePollTime);
+            Assert.Empty(config.SnapConfigs);
+
+            // Settings that can't be written, as a file stands where their folder would be, have
+            // nothing to carry over, and loading them ends.
+            var load = Task.Run(() => new ServiceConfiguration(Path.Combine(file, "settings.json")));
+            Assert.True(load.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(1, load.Result.ConfigVersion);
         }
 
         [Fact]
@@ -153,6 +170,7 @@ namespace GaldaLor.RecoveryManager.Data.Tests
 
             var clone = config.Clone();
             Assert.Equal(config, clone);
+            Assert.Equal(config.GetHashCode(), clone.GetHashCode());
             Assert.NotSame(config.SnapConfigs[0].Connection, clone.SnapConfigs[0].Connection);
 
             clone.SnapConfigs[0].NdmpCredential.Password = "changed";
@@ -173,20 +191,32 @@ namespace GaldaLor.RecoveryManager.Data.Tests
         {
             var item = new RecoveryQueueWorkItem
             {
-                DataBlob = "operation=recover|accountid=acc1|bp=bp7|sourcefilepath=dir/a.txt|targetfilepath=dir/b.txt|filename=a.txt|bad|x=1=2||recovered=0"
+                DataBlob = "operation=recover|accountid=acc1|bp=bp7|sourcefilepath=dir/a=1.txt|targetfilepath=dir/b.txt|filename=a.txt|bad|x=1=2||recovered=0"
             };
 
             Assert.Equal("acc1", item.Blob.AccountId);
             Assert.Equal("0", item.Blob.Recovered);
-            Assert.Equal("/persistentstorage/bp7/acc1/dir/a.txt", item.SourceFilePath);
+            Assert.Equal("/persistentstorage/bp7/acc1/dir/a=1.txt", item.SourceFilePath);
             Assert.Equal("/persistentstorage/bp7/acc1/dir/b.txt", item.DestFilePath);
 
             item.Blob.Recovered = DataBlob.RESTORE_FAILURE;
             item.Blob.Reason = "no snapshot";
-            var copy = new RecoveryQueueWorkItem { DataBlob = item.DataBlob };
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
+            RecoveryQueueWorkItem copy;
+            try
+            {
+                copy = new RecoveryQueueWorkItem { DataBlob = item.DataBlob };
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Equal(item.DataBlob, copy.DataBlob);
             Assert.Equal("-1", copy.Blob.Recovered);
             Assert.Equal("no snapshot", copy.Blob.Reason);
+            Assert.Equal("acc1", copy.Blob.AccountId);
+            Assert.Equal("dir/a=1.txt", copy.Blob.SourceFilepath);
             Assert.Null(copy.Blob.Pid);
         }
     }

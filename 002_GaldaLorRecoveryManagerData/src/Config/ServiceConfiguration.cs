@@ -134,9 +134,9 @@ namespace GaldaLor.RecoveryManager.Data.Config
                 this.Log().Error("Could not load old config to upgrade");
             }
 
-            // If the old JSON cannot be read, ConfigVersion is left unchanged. The loop in
-            // DoUpgrade then calls this method again and again.
-            if (jsonconfig == null) { return; }
+            // If the old JSON cannot be read, there is nothing to carry over; ConfigVersion is
+            // still raised, so the loop in DoUpgrade ends.
+            if (jsonconfig == null) { ConfigVersion = 1; return; }
 
             // PollTimeMinutes became ServicePollTime
             JToken pollTimeMinutes;
@@ -156,9 +156,9 @@ namespace GaldaLor.RecoveryManager.Data.Config
 
             var opensslAes = new AESEncryptor(new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 });
             JToken snapEngine;
-            // Only engines that have ShouldCheck set are carried over. If the ShouldCheck key is
-            // missing, the lookup here throws outside the try block, and the whole upgrade fails.
-            if (jsonconfig.TryGetValue("SnapMirror", out snapEngine) && snapEngine["ShouldCheck"].Value<bool>())
+            // Only engines that have ShouldCheck set are carried over. An engine that is null or
+            // has no ShouldCheck key is skipped.
+            if (jsonconfig.TryGetValue("SnapMirror", out snapEngine) && snapEngine is JObject && snapEngine.Value<bool?>("ShouldCheck") == true)
             {
 
 
@@ -193,7 +193,7 @@ namespace GaldaLor.RecoveryManager.Data.Config
                 }
             }
 
-            if (jsonconfig.TryGetValue("SnapVault", out snapEngine) && snapEngine["ShouldCheck"].Value<bool>())
+            if (jsonconfig.TryGetValue("SnapVault", out snapEngine) && snapEngine is JObject && snapEngine.Value<bool?>("ShouldCheck") == true)
             {
                 try
                 {

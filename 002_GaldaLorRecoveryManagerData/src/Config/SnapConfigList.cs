@@ -56,9 +56,14 @@ namespace GaldaLor.RecoveryManager.Data.Config
 
         public override int GetHashCode()
         {
-            // Hashes a new array every time, which gives a reference hash. Two equal lists can
-            // therefore give different hashes.
-            return this.ToArray().GetHashCode();
+            // Folds in each item's hash in order, as Equals compares them, so equal lists give
+            // equal hashes.
+            int hash = 17;
+            foreach (var config in this)
+            {
+                hash = hash * 31 + (config == null ? 0 : config.GetHashCode());
+            }
+            return hash;
         }
         #endregion
     }

@@ -69,10 +69,10 @@ namespace GaldaLor.RecoveryManager.Data.Service
             var vals = value.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (var p in vals)
             {
-                // Pairs that do not split into exactly two parts are skipped. That covers a value
-                // containing "=", a missing key, and an empty value such as "key=".
-                var entry = p.Split(new char[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
-                if (entry.Length == 2)
+                // Only the first "=" splits a pair, so a value may contain "=". A pair with no "=",
+                // a missing key or an empty value such as "key=" is skipped.
+                var entry = p.Split(new char[] { '=' }, 2);
+                if (entry.Length == 2 && entry[0].Length > 0 && entry[1].Length > 0)
                 {
                     // Keys are matched to property names ignoring case, which is what lets
                     // ToString's lowercase keys read back in. Unknown keys are ignored.
@@ -91,9 +91,9 @@ namespace GaldaLor.RecoveryManager.Data.Service
             // iterate through all of our properties and create a pipe delimited key value list
             foreach (var p in GetType().GetProperties())
             {
-                // Keys are written in lowercase and null values as empty text. Such "key=" pairs
+                // Keys are written in lowercase, whatever the culture, and null values as empty text. Such "key=" pairs
                 // are then skipped when read back in, and the property stays null.
-                list.Add(string.Format("{0}={1}", p.Name.ToLower(), p.GetValue(this,null)));
+                list.Add(string.Format("{0}={1}", p.Name.ToLowerInvariant(), p.GetValue(this,null)));
             }
             var result = string.Join("|", list);
             return result;
