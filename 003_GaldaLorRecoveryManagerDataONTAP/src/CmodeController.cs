@@ -186,12 +186,13 @@ namespace GaldaLor.RecoveryManager.DataONTAP
                         XmlNode cliOutput = response.SelectSingleNode("/results/cli-output");
                         if (cliOutput != null && !string.IsNullOrEmpty(cliOutput.InnerText))
                         {
-                            // Locates the vserver name in the CLI table output and takes the rest
-                            // of that line as the role list; if the name is absent, IndexOf gives
-                            // -1 and the start lands at vserver.Length - 1, so the parsed text is
-                            // wrong or Substring throws into the catch below.
-                            int start = cliOutput.InnerText.IndexOf(vserver);
-                            start += vserver.Length;
+                            // Locates the vserver name at the start of a row of the CLI table
+                            // output, so header text never matches, and takes the rest of that
+                            // line as the role list; if the name is absent, IndexOf gives -1 and
+                            // the start lands at vserver.Length + 1, so the parsed text is wrong
+                            // or Substring throws into the catch below.
+                            int start = cliOutput.InnerText.IndexOf("\r\n" + vserver);
+                            start += vserver.Length + 2;
                             // If the row is the last one and has no trailing CRLF, end is -1,
                             // length goes negative and Substring throws, so the method logs and
                             // returns null.
@@ -1007,6 +1008,7 @@ namespace GaldaLor.RecoveryManager.DataONTAP
             catch (Exception ex)
             {
                 this.Log().Error("unable to get SnapVaults");
+                return null;
             }
 
             return list;

@@ -111,7 +111,15 @@ namespace GaldaLor.RecoveryManager.DataONTAP {
             if (cachedController != null) {
                 return cachedController;
             }
-            var ontapController = Get7modeController(connection);
+            _7modeController ontapController;
+            try {
+                ontapController = Get7modeController(connection);
+            }
+            catch (System.Exception) {
+                // A cluster-mode host can refuse the 7-mode connect with an error; the Cmode
+                // connect below then decides, and throws its own error if it fails too.
+                ontapController = null;
+            }
             if (ontapController != null) {
                 return ontapController;
             }

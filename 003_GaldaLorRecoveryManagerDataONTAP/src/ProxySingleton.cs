@@ -48,6 +48,7 @@ namespace GaldaLor.RecoveryManager.DataONTAP {
             // would not be available.
             powershellObject.Runspace = runspaceConfiguration;
             powershellObject.Invoke();
+            powershellObject.Dispose();
             return new global::DataONTAP.Proxy.Proxy(runspaceConfiguration);
         }
     }

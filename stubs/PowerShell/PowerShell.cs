@@ -51,7 +51,7 @@ namespace System.Management.Automation
     /// <summary>
     /// A pipeline of commands on a runspace; Invoke runs no script.
     /// </summary>
-    public sealed class PowerShell
+    public sealed class PowerShell : IDisposable
     {
         private PowerShell()
         {
@@ -76,6 +76,14 @@ namespace System.Management.Automation
 
         public void Invoke()
         {
+        }
+
+        /// <summary>
+        /// Releases the pipeline; a runspace that was handed to it stays open.
+        /// </summary>
+        public void Dispose()
+        {
+            Runspace = null;
         }
     }
 }
