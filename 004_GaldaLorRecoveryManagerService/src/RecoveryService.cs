@@ -23,6 +23,7 @@ namespace GaldaLor.RecoveryManager.Service
         private IRecoveryManager Manager;
         private ServiceConfiguration Config;
         private readonly string ServiceConfigFilename;
+        private volatile bool Stopped;
 
         /// <summary>
         /// Intended for unit testing.  Constructs a new RecoveryService around a specific
@@ -149,13 +150,14 @@ namespace GaldaLor.RecoveryManager.Service
             }
 
             // Re-armed only after the pass finishes, so passes never overlap and the poll time is
-            // the gap between passes.
-            this.StartTimer();
+            // the gap between passes; a pass that ends after StopProcess leaves it stopped.
+            if (!this.Stopped) this.StartTimer();
         }
 
         public void StartProcess()
         {
             this.Log().Info("Service starting");
+            this.Stopped = false;
 
             // A failed initial load leaves the timer stopped; polling begins only once a valid
             // config is loaded by a later file change.
@@ -171,6 +173,7 @@ namespace GaldaLor.RecoveryManager.Service
             this.Log().Info("Service stopping");
 
             this.Watcher.Stop();
+            this.Stopped = true;
             this.StopTimer();
 
             this.Log().Info("Service stopped");

@@ -313,9 +313,8 @@ namespace GaldaLor.RecoveryManager.Service
             sb.AppendFormat( "LockServerID={0}&", item.LockServerId );
             sb.AppendFormat( "ErrorCode={0}&", item.ErrorCode );
             sb.AppendFormat( "RetryTimeStamp={0}&", item.RetryTimestamp );
-            // The blob is added without escaping, so an '&' or '=' inside it would split it into
-            // extra query parameters.
-            sb.AppendFormat( "ItemBlob={0}&", item.DataBlob );
+            // The blob is escaped, so an '&', '=' or '+' inside it stays part of its value.
+            sb.AppendFormat( "ItemBlob={0}&", Uri.EscapeDataString( item.DataBlob ) );
             // The version is sent together with the other fields; whether it is checked against
             // the stored item depends on the remote service.
             sb.AppendFormat( "Version={0}", item.Version );

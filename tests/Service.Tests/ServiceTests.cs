@@ -111,13 +111,18 @@ namespace GaldaLor.RecoveryManager.Service.Tests
             var items = (JArray)queue["Queues"][0]["Items"];
             items.Add(Item("item-locked", "report.txt", "OTHER", DateTime.UtcNow.AddHours(1).Ticks));
             items.Add(Item("item-expired", "readme.txt", "OTHER", DateTime.UtcNow.AddMinutes(-1).Ticks));
+            const string special = "q&a=1+2.txt";
+            items.Add(Item("item-special", special, "none", 0));
             File.WriteAllText(_queueFile, queue.ToString());
+            File.WriteAllText(Path.Combine(_dir, "controllers", "127.0.0.1", "vol", "home", ".snapshot", "hourly.0", "persistentstorage", "bp1", "acct1", special), "x");
 
             new RecoveryManager(_config).ProcessWorkItems();
 
             var results = new StorageCenterQueue(_config).GetWorkItems().ToDictionary(i => i.Id);
-            Assert.Equal(new[] { "1", "1", "-1", "0", "1" },
-                new[] { "item-snapshot", "item-snapmirror", "item-missing", "item-locked", "item-expired" }.Select(id => results[id].Blob.Recovered));
+            Assert.Equal(new[] { "1", "1", "-1", "0", "1", "1" },
+                new[] { "item-snapshot", "item-snapmirror", "item-missing", "item-locked", "item-expired", "item-special" }.Select(id => results[id].Blob.Recovered));
+            Assert.Equal(special, results["item-special"].Blob.Filename);
+            Assert.True(File.Exists(HomeFile(special)));
             Assert.Equal("Success", results["item-snapshot"].Blob.Reason);
             Assert.Equal("Success", results["item-snapmirror"].Blob.Reason);
             Assert.Equal("File not found in snapshots; Unable to find file in Snapshots; ", results["item-missing"].Blob.Reason);
