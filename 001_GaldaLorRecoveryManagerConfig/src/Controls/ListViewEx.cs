@@ -29,15 +29,19 @@ namespace GaldaLor.RecoveryManager.Config.Controls
         {
             base.OnMouseMove(e);
             ListViewHitTestInfo hit = this.HitTest(e.Location);
-            // Records the hovered item only; nothing here asks the control to repaint, so the
-            // highlight follows whenever the row is next redrawn.
-            this.HotItem = hit.Item;
+            // Repaints when the hovered item changes, so the highlight follows the mouse.
+            if (!object.ReferenceEquals(this.HotItem, hit.Item))
+            {
+                this.HotItem = hit.Item;
+                this.Invalidate();
+            }
         }
 
         protected override void OnMouseLeave(EventArgs e)
         {
             base.OnMouseLeave(e);
             this.HotItem = null;
+            this.Invalidate();
         }
 
         protected override void OnDrawColumnHeader(DrawListViewColumnHeaderEventArgs e)

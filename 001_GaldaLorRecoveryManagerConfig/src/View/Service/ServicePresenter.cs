@@ -116,11 +116,13 @@ namespace GaldaLor.RecoveryManager.Config.View.Service
                                         // The Windows service is looked up by this fixed name; any
                                         // failure, such as the service not being installed, is
                                         // reported as NotDetected.
-                                        var service = new ServiceController("GaldaLorRecoveryManager");
-                                        if (service.Status == ServiceControllerStatus.Running)
-                                            View.SetServiceStatus(ServiceStatusType.Running);
-                                        else
-                                            View.SetServiceStatus(ServiceStatusType.NotRunning);
+                                        using (var service = new ServiceController("GaldaLorRecoveryManager"))
+                                        {
+                                            if (service.Status == ServiceControllerStatus.Running)
+                                                View.SetServiceStatus(ServiceStatusType.Running);
+                                            else
+                                                View.SetServiceStatus(ServiceStatusType.NotRunning);
+                                        }
                                     }
                                     catch (Exception)
                                     {

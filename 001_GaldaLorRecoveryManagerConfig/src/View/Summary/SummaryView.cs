@@ -103,7 +103,7 @@ namespace GaldaLor.RecoveryManager.Config.View.Summary {
             ConfigSummaryTask = Task.Factory.StartNew(() => {
                 var waitLabel = new IconLabel { Text = "Loading Configuration Summary", Image = Resources.Wait };
                 configSummaryTable.InvokeIfRequired(() => {
-                    configSummaryTable.Controls.Clear();
+                    DisposeControls(configSummaryTable);
                     configSummaryTable.Controls.Add(waitLabel);
                 });
 
@@ -126,10 +126,11 @@ namespace GaldaLor.RecoveryManager.Config.View.Summary {
                     // Reading Status on a service that is not installed throws, and the catch
                     // turns that, or any other failure, into Not Detected. Any state other than
                     // Running, such as a pending start, counts as Not Running.
-                    var controller = new ServiceController("GaldaLorRecoveryManager");
-                    serviceStatus = controller.Status == ServiceControllerStatus.Running
-                        ? ServiceStatusType.Running
-                        : ServiceStatusType.NotRunning;
+                    using (var controller = new ServiceController("GaldaLorRecoveryManager")) {
+                        serviceStatus = controller.Status == ServiceControllerStatus.Running
+                            ? ServiceStatusType.Running
+                            : ServiceStatusType.NotRunning;
+                    }
                 } catch (Exception) {
                     serviceStatus = ServiceStatusType.NotDetected;
                 }
@@ -193,9 +194,19 @@ namespace GaldaLor.RecoveryManager.Config.View.Summary {
 
                 // The wait label stays until this clear, and the new rows are added in a second
                 // marshalled call.
-                configSummaryTable.InvokeIfRequired(() => configSummaryTable.Controls.Clear());
+                configSummaryTable.InvokeIfRequired(() => DisposeControls(configSummaryTable));
                 configSummaryTable.InvokeIfRequired(() => configSummaryTable.Controls.AddRange(controls.ToArray()));
             });
+        }
+
+        /// <summary>
+        /// Clears a summary table and disposes its old rows, so each load releases their handles.
+        /// </summary>
+        private static void DisposeControls(Control table) {
+            for (int i = table.Controls.Count - 1; i >= 0; i--) {
+                table.Controls[i].Dispose();
+            }
+            table.Controls.Clear();
         }
 
         private void LoadControllerSummary(ServiceConfiguration config) {
@@ -206,7 +217,7 @@ namespace GaldaLor.RecoveryManager.Config.View.Summary {
             ControllerSummaryTask = Task.Factory.StartNew(() => {
                 var waitLabel = new IconLabel { Text = "Loading Controller Summary", Image = Resources.Wait };
                 controllerSummaryTable.InvokeIfRequired(() => {
-                    controllerSummaryTable.Controls.Clear();
+                    DisposeControls(controllerSummaryTable);
                     controllerSummaryTable.Controls.Add(waitLabel);
                 });
 
@@ -241,7 +252,7 @@ namespace GaldaLor.RecoveryManager.Config.View.Summary {
                     }
                 }
 
-                controllerSummaryTable.InvokeIfRequired(() => controllerSummaryTable.Controls.Clear());
+                controllerSummaryTable.InvokeIfRequired(() => DisposeControls(controllerSummaryTable));
 
                 // This label appears only when there is no primary volume and no snap configs. A
                 // failed controller lookup still adds an error row, so it never leads here.
