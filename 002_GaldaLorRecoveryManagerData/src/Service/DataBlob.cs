@@ -91,8 +91,9 @@ namespace GaldaLor.RecoveryManager.Data.Service
             // iterate through all of our properties and create a pipe delimited key value list
             foreach (var p in GetType().GetProperties())
             {
-                // Keys are written in lowercase, whatever the culture, and null values as empty text. Such "key=" pairs
-                // are then skipped when read back in, and the property stays null.
+                // Keys are written in lowercase, whatever the culture, and null values as empty
+                // text. Such "key=" pairs are then skipped when read back in, and the property
+                // stays null.
                 list.Add(string.Format("{0}={1}", p.Name.ToLowerInvariant(), p.GetValue(this,null)));
             }
             var result = string.Join("|", list);

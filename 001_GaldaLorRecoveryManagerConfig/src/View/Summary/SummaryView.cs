@@ -200,13 +200,13 @@ namespace GaldaLor.RecoveryManager.Config.View.Summary {
         }
 
         /// <summary>
-        /// Clears a summary table and disposes its old rows, so each load releases their handles.
+        /// Disposes the rows of a summary table, which also takes each out of the table, so every
+        /// load releases the old rows' handles.
         /// </summary>
         private static void DisposeControls(Control table) {
             for (int i = table.Controls.Count - 1; i >= 0; i--) {
                 table.Controls[i].Dispose();
             }
-            table.Controls.Clear();
         }
 
         private void LoadControllerSummary(ServiceConfiguration config) {
