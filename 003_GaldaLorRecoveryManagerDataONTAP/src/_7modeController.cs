@@ -302,8 +302,14 @@ namespace GaldaLor.RecoveryManager.DataONTAP
                 this.Log().Error(result);
                 return new RecoveryResult(false, new RecoveryError(result, ex));
             }
+            // snapConfig.Volume is read as a vault path with at least three non-empty segments:
+            // index 0 is dropped, index 1 is the volume and index 2 the qtree. For
+            // "/vol/home/users" this gives volume "home" and qtree "users"; a path with fewer
+            // segments throws IndexOutOfRangeException, which nothing here catches.
+            var volume = snapConfig.Volume.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            var volumeName = volume[1];
             // The volume is checked on the other controller, where the mirror or vault copy lives.
-            if (!ontapController.IsVolumeOnline(new VolumeConfig { Volume = snapConfig.Volume.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)[1] }))
+            if (!ontapController.IsVolumeOnline(new VolumeConfig { Volume = volumeName }))
             {
                 var result = string.Format("{0} Destination Volume {1} is offline", snapConfig.Type, snapConfig.Volume);
                 this.Log().Warn(result);
@@ -311,12 +317,6 @@ namespace GaldaLor.RecoveryManager.DataONTAP
             }
 
             string snapshot;
-            // snapConfig.Volume is read as a vault path with at least three non-empty segments:
-            // index 0 is dropped, index 1 is the volume and index 2 the qtree. For
-            // "/vol/home/users" this gives volume "home" and qtree "users"; a path with fewer
-            // segments throws IndexOutOfRangeException, which nothing here catches.
-            var volume = snapConfig.Volume.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-            var volumeName = volume[1];
             var qtree = volume[2];
             // The file is looked up relative to the qtree on the vault volume, because the vaulted
             // copy lives under that qtree and not at the volume root.
