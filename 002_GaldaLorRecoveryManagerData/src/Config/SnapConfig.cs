@@ -95,6 +95,7 @@ namespace GaldaLor.RecoveryManager.Data.Config
         public override void Clear()
         {
             this.Destination = string.Empty;
+            this.Type = SnapConfigType.None;
             base.Clear();
         }
         #endregion

@@ -98,8 +98,8 @@ namespace GaldaLor.RecoveryManager.Data.Config
 
         #region IClearable Implmementation
         /// <summary>
-        /// Virtual so that SnapConfig can also clear Destination. The two connections are emptied
-        /// in place, not replaced.
+        /// Virtual so that SnapConfig can also clear Destination and Type. The two connections are
+        /// emptied in place, not replaced.
         /// </summary>
         public virtual void Clear()
         {
