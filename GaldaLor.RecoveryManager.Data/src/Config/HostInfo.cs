@@ -11,7 +11,7 @@ namespace GaldaLor.RecoveryManager.Data.Config {
     /// Facts about the local machine and this application, read at each access; all are read-only,
     /// so Load changes none of them.
     /// </summary>
-    public class HostInfo : JsonConfig<ControllerInfo> {
+    public class HostInfo : JsonConfig<HostInfo> {
         public DateTime Timestamp
         {
            get
