@@ -1064,7 +1064,7 @@ namespace GaldaLor.RecoveryManager.DataONTAP
             string destlocation = PathUtil.PathCombine(volumeConfig.VfilerOrVserver, volumeConfig.Volume, destinationFolder);
 
             string source = GetVolumeFullPath(volumeConfig.Volume, sourcepath);
-            string dest2 = GetVolumeFullPath(volumeConfig.Volume, destpath);
+            string destFile = GetVolumeFullPath(volumeConfig.Volume, destpath);
 
             string node = GetNodeFromVolume(volumeConfig.Volume, volumeConfig.VfilerOrVserver);
             string uilogmessage = string.Format(
@@ -1085,7 +1085,7 @@ namespace GaldaLor.RecoveryManager.DataONTAP
                 volumeConfig.NdmpCredential,
                 destlocation,
                 source,
-                dest2,
+                destFile,
                 volumeConfig.VfilerOrVserver);
 
             if (res.IsSuccessful)

@@ -510,9 +510,9 @@ namespace GaldaLor.RecoveryManager.DataONTAP
             foreach (var mirror in snapMirrorStatusInfos)
             {
                 // DestinationLocation is expected in "controller:volume" form. A value with no ':'
-                // makes type[1] throw.
-                var type = mirror.DestinationLocation.Split(':');
-                var config = new SnapConfig { Destination = type[0], Volume = type[1] };
+                // makes location[1] throw.
+                var location = mirror.DestinationLocation.Split(':');
+                var config = new SnapConfig { Destination = location[0], Volume = location[1] };
                 configs.Add(config);
             }
 
