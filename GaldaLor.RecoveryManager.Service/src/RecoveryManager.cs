@@ -222,13 +222,13 @@ namespace GaldaLor.RecoveryManager.Service
                 this.Log().Debug("Work item {0} recovery SUCCESS", diskItem.Id);
                 // Recovered codes: "0" pending, "1" succeeded, "-1" failed; a failed item is no
                 // longer "0" and is not retried by later passes.
-                diskItem.Blob.Recovered = "1";
+                diskItem.Blob.Recovered = DataBlob.RESTORE_SUCCESS;
                 diskItem.Blob.Reason = "Success";
             }
             else
             {
                 this.Log().Debug("Work item {0} recovery FAILURE", diskItem.Id);
-                diskItem.Blob.Recovered = "-1";
+                diskItem.Blob.Recovered = DataBlob.RESTORE_FAILURE;
                 var sb = new StringBuilder();
                 foreach (var err in recoverResult.Errors)
                 {

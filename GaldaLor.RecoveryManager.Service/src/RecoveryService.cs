@@ -183,15 +183,15 @@ namespace GaldaLor.RecoveryManager.Service
         {
             System.Int64 configServicePollTime = System.Convert.ToInt64(Config.ServicePollTime.TotalMilliseconds);
 
-            // Period -1 makes the timer fire once; ServiceTimerCallback re-arms it.
-            ServiceTimer.Change(configServicePollTime, -1);
+            // An infinite period makes the timer fire once; ServiceTimerCallback re-arms it.
+            ServiceTimer.Change(configServicePollTime, Timeout.Infinite);
         }
 
         private void StopTimer()
         {
             this.Log().Info("stopping timer");
-            // Both -1 disables the timer; a callback already running still completes.
-            ServiceTimer.Change(-1, -1);
+            // An infinite due time disables the timer; a callback already running still completes.
+            ServiceTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         #region overrides
