@@ -156,7 +156,7 @@ namespace StorageCenter
         }
 
         // The query is split by hand: '&' between parameters, the first '=' after each name, so
-        // the unescaped item blob (itself "key=value|key=value") stays whole.
+        // a value that holds '=', as the item blob ("key=value|key=value") does, stays whole.
         private static Dictionary<string, string> ParseQuery(string query)
         {
             var result = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
