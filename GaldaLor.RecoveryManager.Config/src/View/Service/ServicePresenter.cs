@@ -113,10 +113,10 @@ namespace GaldaLor.RecoveryManager.Config.View.Service
                                     View.SetServiceStatus(ServiceStatusType.Detecting);
                                     try
                                     {
-                                        // The Windows service is looked up by this fixed name; any
+                                        // The Windows service is looked up by the name it runs as; any
                                         // failure, such as the service not being installed, is
                                         // reported as NotDetected.
-                                        using (var service = new ServiceController("GaldaLorRecoveryManager"))
+                                        using (var service = new ServiceController(RecoveryService.SERVICE_NAME))
                                         {
                                             if (service.Status == ServiceControllerStatus.Running)
                                                 View.SetServiceStatus(ServiceStatusType.Running);

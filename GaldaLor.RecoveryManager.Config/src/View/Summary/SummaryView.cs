@@ -126,7 +126,7 @@ namespace GaldaLor.RecoveryManager.Config.View.Summary {
                     // Reading Status on a service that is not installed throws, and the catch
                     // turns that, or any other failure, into Not Detected. Any state other than
                     // Running, such as a pending start, counts as Not Running.
-                    using (var controller = new ServiceController("GaldaLorRecoveryManager")) {
+                    using (var controller = new ServiceController(RecoveryService.SERVICE_NAME)) {
                         serviceStatus = controller.Status == ServiceControllerStatus.Running
                             ? ServiceStatusType.Running
                             : ServiceStatusType.NotRunning;
