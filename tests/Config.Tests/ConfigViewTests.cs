@@ -24,7 +24,7 @@ namespace GaldaLor.RecoveryManager.Config.Tests
     /// Each test has its own settings file, a StorageCenter stand-in on a free local port and a
     /// 7-Mode controller at 127.0.0.2. Dialogs are answered by the test views below.
     /// </summary>
-    public class ConfigJobTests : IDisposable
+    public class ConfigViewTests : IDisposable
     {
         private const string Filer = @"{'mode':'7mode','login':{'username':'root','password':'pw'},
  'ndmpLogins':[{'username':'root','password':'np'}],'version':'8.1 7-Mode','ontapiVersion':'1.17',
@@ -35,7 +35,7 @@ namespace GaldaLor.RecoveryManager.Config.Tests
         private readonly StorageCenter.StorageCenterServer _storageCenter;
         private readonly ServiceConfiguration _config;
 
-        public ConfigJobTests()
+        public ConfigViewTests()
         {
             Directory.CreateDirectory(Path.Combine(_root, "127.0.0.2"));
             File.WriteAllText(Path.Combine(_root, "127.0.0.2", "controller.json"), Filer.Replace('\'', '"'));
