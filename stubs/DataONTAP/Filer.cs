@@ -237,9 +237,12 @@ namespace GaldaLor.Ontapi.Filer
             return bytes;
         }
 
+        private static readonly object LogLock = new object();
+
         public void AppendLog(string name, string text)
         {
-            File.AppendAllText(Path.Combine(Folder, name), string.Format("{0:yyyy-MM-dd HH:mm:ss} {1}{2}", DateTime.Now, text, Environment.NewLine));
+            lock (LogLock)
+                File.AppendAllText(Path.Combine(Folder, name), string.Format("{0:yyyy-MM-dd HH:mm:ss} {1}{2}", DateTime.Now, text, Environment.NewLine));
         }
     }
 
